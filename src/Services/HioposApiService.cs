@@ -70,8 +70,10 @@ public class HioposApiService
         if (settings == null)
             throw new Exception("Missing settings");
 
+        // HIOPOS_LOGIN_URL points the login at another server, such as the stand-in in stubs/.
+        var loginBase = Environment.GetEnvironmentVariable("HIOPOS_LOGIN_URL") ?? "https://cloudlicense.icg.eu";
         var url =
-            $"https://cloudlicense.icg.eu/services/cloud/getCustomerWithAuthToken?email={Uri.EscapeDataString(settings.HioposApiUsername)}&password={Uri.EscapeDataString(settings.HioposApiPassword)}&isoLanguage=EL";
+            $"{loginBase}/services/cloud/getCustomerWithAuthToken?email={Uri.EscapeDataString(settings.HioposApiUsername)}&password={Uri.EscapeDataString(settings.HioposApiPassword)}&isoLanguage=EL";
 
         string xml = await ExecuteWithRetryAsync(async () =>
         {
