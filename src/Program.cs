@@ -12,6 +12,7 @@ builder.WebHost.UseStaticWebAssets();
 builder.Services.AddRazorComponents().AddInteractiveServerComponents();
 builder.Services.AddRadzenComponents();
 builder.Services.AddHttpClient<HioposApiService>();
+builder.Services.AddScoped<HioposService>();
 
 // The device display stand-in takes its size from the start, e.g. --Display:Width=1080
 // --Display:Density=2.75 for a phone, so that the narrow-screen menu path can be run.
