@@ -6,7 +6,8 @@ namespace DeliveryReport.Components;
 
 /// <summary>
 /// The page that the host serves; the MAUI app's index.html did this job. Routes is rendered
-/// interactively so that the layout's toggle, menu and buttons act.
+/// interactively so that the layout's toggle, menu and buttons act, and without prerendering, as in
+/// the BlazorWebView: a prerender would run every page's first load (the report's fetch) twice.
 /// </summary>
 public class App : ComponentBase
 {
@@ -21,7 +22,7 @@ public class App : ComponentBase
             + "<link rel=\"stylesheet\" href=\"_content/Radzen.Blazor/css/material.css\" /></head>");
         builder.OpenElement(4, "body");
         builder.OpenComponent<Routes>(5);
-        builder.AddComponentRenderMode(RenderMode.InteractiveServer);
+        builder.AddComponentRenderMode(new InteractiveServerRenderMode(prerender: false));
         builder.CloseComponent();
         builder.AddMarkupContent(6, "<script src=\"_content/Radzen.Blazor/Radzen.Blazor.js\"></script>"
             + "<script src=\"_framework/blazor.web.js\"></script>");
