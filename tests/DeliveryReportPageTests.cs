@@ -2,18 +2,15 @@ using Bunit;
 using DeliveryReport.Components.Pages;
 using DeliveryReport.Services;
 using Microsoft.Extensions.DependencyInjection;
-using Radzen;
 
 namespace DeliveryReport.Tests;
 
-public class DeliveryReportPageTests : BunitContext
+public class DeliveryReportPageTests : RadzenTestContext
 {
     readonly FakeCloud cloud = new();
 
     public DeliveryReportPageTests()
     {
-        JSInterop.Mode = JSRuntimeMode.Loose;
-        Services.AddRadzenComponents();
         Services.AddSingleton(new HioposApiService(new HttpClient(cloud)));
         Services.AddScoped<HioposService>();
     }
@@ -26,7 +23,7 @@ public class DeliveryReportPageTests : BunitContext
         cloud.Add(today + "T12:00:00", "A-1", today + "T12:05:00", "Anna", 10, "Cash");
         cloud.Add(today + "T12:00:00", "A-1", today + "T12:05:00", "Anna", 15.5m, "Κάρτα");
 
-        var layout = LayoutTests.RenderPage<DeliveryReportPage>(this);
+        var layout = RenderPage<DeliveryReportPage>();
 
         layout.WaitForAssertion(() => Assert.Contains("Anna · Παραγγελίες: 1", layout.Markup));
         Assert.Contains($"Μετρητά: {10:N2} · Κάρτα: {15.5:N2} · Σύνολο: {25.5:N2}", layout.Markup);
@@ -38,7 +35,7 @@ public class DeliveryReportPageTests : BunitContext
     {
         new Settings().Save();
 
-        var layout = LayoutTests.RenderPage<DeliveryReportPage>(this);
+        var layout = RenderPage<DeliveryReportPage>();
         layout.WaitForAssertion(() => Assert.Contains("Hiopos API credentials are not set in settings.", layout.Markup));
 
         new Settings { HioposApiUsername = "shop@example.com", HioposApiPassword = "pw" }.Save();

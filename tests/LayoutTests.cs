@@ -1,35 +1,19 @@
 using Bunit;
 using DeliveryReport.Components.Layout;
 using DeliveryReport.Components.Pages;
-using Microsoft.AspNetCore.Components;
 using Microsoft.Maui.Devices;
-using Radzen;
 
 namespace DeliveryReport.Tests;
 
-public class LayoutTests : BunitContext
+public class LayoutTests : RadzenTestContext
 {
-    public LayoutTests()
-    {
-        JSInterop.Mode = JSRuntimeMode.Loose;
-        Services.AddRadzenComponents();
-    }
-
-    // The page inside the layout, as the router places it, so that notifications have their host.
-    internal static IRenderedComponent<MainLayout> RenderPage<TPage>(BunitContext context) where TPage : IComponent =>
-        context.Render<MainLayout>(p => p.Add(l => l.Body, (RenderFragment)(body =>
-        {
-            body.OpenComponent<TPage>(0);
-            body.CloseComponent();
-        })));
-
     static bool Expanded(IRenderedComponent<MainLayout> layout) =>
         layout.Find(".rz-sidebar").ClassList.Contains("rz-sidebar-expanded");
 
     [Fact]
     public void Sidebar_toggle_collapses_and_reopens_the_sidebar()
     {
-        var layout = RenderPage<SettingsPage>(this);
+        var layout = RenderPage<SettingsPage>();
         Assert.Contains("Αναφορά διανομών", layout.Markup);
         Assert.True(Expanded(layout));
 
@@ -45,7 +29,7 @@ public class LayoutTests : BunitContext
     public void Menu_click_collapses_the_sidebar_only_on_a_narrow_display(double width, double density, bool stays)
     {
         DeviceDisplay.Current.MainDisplayInfo = new DisplayInfo(width, density);
-        var layout = RenderPage<SettingsPage>(this);
+        var layout = RenderPage<SettingsPage>();
 
         layout.Find("li.rz-navigation-item").Click();
         Assert.Equal(stays, Expanded(layout));

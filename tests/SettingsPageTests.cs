@@ -1,22 +1,19 @@
 using Bunit;
 using DeliveryReport.Components.Pages;
-using Radzen;
 
 namespace DeliveryReport.Tests;
 
-public class SettingsPageTests : BunitContext
+public class SettingsPageTests : RadzenTestContext
 {
     public SettingsPageTests()
     {
-        JSInterop.Mode = JSRuntimeMode.Loose;
-        Services.AddRadzenComponents();
         new Settings { HioposApiUsername = "stored", HioposApiPassword = "secret" }.Save();
     }
 
     [Fact]
     public void Save_persists_an_edit_and_tells_so()
     {
-        var layout = LayoutTests.RenderPage<SettingsPage>(this);
+        var layout = RenderPage<SettingsPage>();
         var username = layout.Find("input.rz-textbox");
         Assert.Equal("stored", username.GetAttribute("value"));
 
@@ -31,7 +28,7 @@ public class SettingsPageTests : BunitContext
     [Fact]
     public void Cancel_drops_an_edit_and_shows_the_stored_value()
     {
-        var layout = LayoutTests.RenderPage<SettingsPage>(this);
+        var layout = RenderPage<SettingsPage>();
         layout.Find("input.rz-textbox").Change("edited");
         layout.FindAll("button").Single(b => b.TextContent.Contains("Cancel")).Click();
 
