@@ -299,8 +299,7 @@ public class HioposApiService
         try
         {
             jsonDoc = JsonDocument.Parse(json);
-            var root = jsonDoc.RootElement;
-            rows = root.GetProperty("rows");
+            rows = jsonDoc.RootElement.GetProperty("rows");
         }
         catch (Exception ex)
         {

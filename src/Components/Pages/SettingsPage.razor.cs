@@ -49,9 +49,7 @@ public class SettingsPage : ComponentBase
         builder.AddAttribute(5, "ChildContent", (RenderFragment)(row =>
         {
             row.OpenComponent<RadzenColumn>(0);
-            // Size is a nullable int parameter, so the literal is cast to int? to match the
-            // parameter type exactly.
-            row.AddComponentParameter(1, "Size", (int?)6);
+            row.AddComponentParameter(1, "Size", 6);
             row.AddAttribute(2, "ChildContent", TimeField(
                 "Ώρα έναρξης καταστήματος",
                 "Select Start Time",
@@ -61,7 +59,7 @@ public class SettingsPage : ComponentBase
             row.CloseComponent();
 
             row.OpenComponent<RadzenColumn>(3);
-            row.AddComponentParameter(4, "Size", (int?)6);
+            row.AddComponentParameter(4, "Size", 6);
             row.AddAttribute(5, "ChildContent", TimeField(
                 "Ώρα κλεισίματος καταστήματος",
                 "Select End Time",
