@@ -9,7 +9,7 @@ namespace DeliveryReport.Components.Layout;
 
 public class MainLayout : LayoutComponentBase
 {
-    bool sidebar1Expanded = true;
+    bool sidebarExpanded = true;
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
@@ -55,7 +55,7 @@ public class MainLayout : LayoutComponentBase
                     {
                         stack.OpenComponent<RadzenSidebarToggle>(23);
                         stack.AddComponentParameter(24, "Click",
-                            EventCallback.Factory.Create<EventArgs>(this, () => { sidebar1Expanded = !sidebar1Expanded; }));
+                            EventCallback.Factory.Create<EventArgs>(this, () => { sidebarExpanded = !sidebarExpanded; }));
                         stack.CloseComponent();
 
                         stack.OpenComponent<RadzenLabel>(25);
@@ -74,11 +74,11 @@ public class MainLayout : LayoutComponentBase
     void BuildSidebar(RenderTreeBuilder builder)
     {
         builder.OpenComponent<RadzenSidebar>(30);
-        builder.AddComponentParameter(31, "Expanded", sidebar1Expanded);
+        builder.AddComponentParameter(31, "Expanded", sidebarExpanded);
         // Keeps the field in step when the sidebar changes its own state, so the next render does
         // not push back a stale value.
         builder.AddComponentParameter(32, "ExpandedChanged",
-            EventCallback.Factory.Create<bool>(this, value => { sidebar1Expanded = value; }));
+            EventCallback.Factory.Create<bool>(this, value => { sidebarExpanded = value; }));
         builder.AddAttribute(33, "ChildContent", (RenderFragment)(sidebar =>
         {
             sidebar.OpenComponent<RadzenPanelMenu>(34);
@@ -132,7 +132,7 @@ public class MainLayout : LayoutComponentBase
         // at density 2 is 1024 units and it stays open.
         if (d.Width / d.Density < 768D)
         {
-            sidebar1Expanded = false;
+            sidebarExpanded = false;
         }
     }
 }
